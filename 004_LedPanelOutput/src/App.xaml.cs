@@ -20,6 +20,8 @@ public partial class App : System.Windows.Application
     private const string MakeActiveAtArgPrefix = "--make-active-at=";
     private const string StartAtIntervalArgPrefix = "--start-at-interval=";
     private const string UiCultureArgPrefix = "--ui-culture=";
+    private const string NormalWindowModeArg = "--normal";
+    private const string DebugModeArg = "--debug";
     private static string? _bootstrapLogPath;
 
     /// <summary>
@@ -95,6 +97,8 @@ public partial class App : System.Windows.Application
         string? makeActiveAtArg = null;
         string? startAtIntervalArg = null;
         string? uiCultureArg = null;
+        var normalWindowMode = false;
+        var debugMode = false;
         foreach (var arg in e.Args)
         {
             if (arg.StartsWith(AssetsPathArgPrefix, StringComparison.OrdinalIgnoreCase))
@@ -138,6 +142,14 @@ public partial class App : System.Windows.Application
                 if (uiCultureArg.Length > 0 && uiCultureArg[0] == '"')
                     uiCultureArg = uiCultureArg.Trim('"');
             }
+            else if (arg.Equals(NormalWindowModeArg, StringComparison.OrdinalIgnoreCase))
+            {
+                normalWindowMode = true;
+            }
+            else if (arg.Equals(DebugModeArg, StringComparison.OrdinalIgnoreCase))
+            {
+                debugMode = true;
+            }
         }
 
         OutputUiCulture.Apply(uiCultureArg ?? "is-IS");
@@ -169,7 +181,10 @@ public partial class App : System.Windows.Application
                 ["LocalSettings:AssetsPath"] = assetsPath,
                 ["LocalSettings:MakeActiveAtUtc"] = makeActiveAtArg ?? "",
                 ["LocalSettings:StartAtInterval"] = startAtIntervalArg ?? ""
-            });
+            })
+            // --normal and --debug only switch on; without them appsettings.json decides.
+            .AddInMemoryCollection(normalWindowMode ? [new("LocalSettings:NormalWindowMode", "true")] : [])
+            .AddInMemoryCollection(debugMode ? [new("LocalSettings:DebugMode", "true")] : []);
 
         BootstrapLog("Building configuration");
         var configuration = configBuilder.Build();
@@ -317,7 +332,7 @@ public partial class App : System.Windows.Application
                 if (delayMs < 100) delayMs = 100;
                 if (delayMs > 120000) delayMs = 120000;
                 var timer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMilliseconds(delayMs) };
-                timer.Tick += (s, _) =>
+                timer.Tick += (_, _) =>
                 {
                     timer.Stop();
                     if (!string.IsNullOrEmpty(progressPipeName)) _ = RunProgressPipeClientAsync(displayWindow, progressPipeName);
