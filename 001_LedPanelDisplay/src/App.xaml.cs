@@ -115,7 +115,7 @@ public partial class App : Application
             var httpClient = new HttpClient();
             var config = sp.GetRequiredService<IConfiguration>();
             var apiLogger = sp.GetService<ILogger<ApiHttpClient>>();
-            return new ApiHttpClient(httpClient, config, apiLogger);
+            return new ApiHttpClient(httpClient, config, apiLogger) { ApiKeyRejected = ClientPairingGuard.TryNoteApiKeyRejection };
         });
 
         services.AddScoped<IApiService, ApiService>();
@@ -256,6 +256,12 @@ public partial class App : Application
                 ["LocalSettings:LocationId"] = _locationIdOverride.Trim()
             });
         }
+
+        // --normal and --debug go the same way; MainWindow hands them on to LedPanelOutput.
+        if (_normalWindowMode)
+            builder.AddInMemoryCollection([new("LocalSettings:NormalWindowMode", "true")]);
+        if (_debugMode)
+            builder.AddInMemoryCollection([new("LocalSettings:DebugMode", "true")]);
 
         return builder.Build();
     }

@@ -920,6 +920,10 @@ public partial class MainWindow : Window
             args += $" --start-at-interval={startAtInterval.Value}";
         // The child takes its culture at launch; later changes reach it as an "L" command.
         args += $" --ui-culture={QuoteArg(ClientUiCulture.Applied)}";
+        if (_configuration.GetValue("LocalSettings:NormalWindowMode", false))
+            args += " --normal";
+        if (_configuration.GetValue("LocalSettings:DebugMode", false))
+            args += " --debug";
 
         var startInfo = new ProcessStartInfo
         {
