@@ -292,6 +292,7 @@ public partial class DisplayWindow : Window
                 Canvas.SetLeft(media, placement.Output.Left + placement.FirstPanel * scene.PanelWidth);
                 Canvas.SetTop(media, placement.Output.Top);
                 PanelCanvas.Children.Add(media);
+                (media as MediaElement)?.Play();
             }
         }
 
@@ -348,7 +349,6 @@ public partial class DisplayWindow : Window
             video.Play();
         };
         video.MediaFailed += (_, args) => _logger.LogWarning(args.ErrorException, "Video {Path} failed", path);
-        video.Play();
         return video;
     }
 

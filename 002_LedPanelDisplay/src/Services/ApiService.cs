@@ -68,7 +68,7 @@ public sealed class ApiService : IApiService
                 AutoUpdateAt = answer?.AutoUpdateAt
             };
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or System.Text.Json.JsonException)
+        catch (Exception ex)
         {
             _logger.LogWarning(ex, "Heartbeat could not reach the content server");
             return new LocationHeartbeatResult { Reachable = false };
@@ -82,7 +82,7 @@ public sealed class ApiService : IApiService
             using var response = await _client.PostJsonAsync("api/client/adplays", plays);
             return response.IsSuccessStatusCode;
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        catch (Exception ex)
         {
             _logger.LogWarning(ex, "Ad plays could not be sent");
             return false;

@@ -106,7 +106,7 @@ public sealed class SyncService : ISyncService
     /// LocalSettings:AssetsPath ("assets" when unset); a relative path is taken from the install
     /// folder, as the client's MainWindow resolves it for the output.
     /// </summary>
-    public static string ResolveAssetsPath(IConfiguration configuration)
+    private static string ResolveAssetsPath(IConfiguration configuration)
     {
         var assetsSetting = configuration["LocalSettings:AssetsPath"] ?? "assets";
         return Path.IsPathRooted(assetsSetting)
