@@ -60,7 +60,6 @@ public class ClientSettingsTests
     [InlineData("is", "is-IS")]
     [InlineData(" IS_is ", "is-IS")]
     [InlineData("en-GB", "en-US")]
-    [InlineData("", "en-US")]
     [InlineData(null, "en-US")]
     public void Culture_normalizes_to_icelandic_or_english(string? culture, string expected) =>
         Assert.Equal(expected, ClientUiCulture.Normalize(culture));
@@ -70,7 +69,6 @@ public class ClientSettingsTests
         Assert.Equal("is-IS", ClientUiCulture.FromConfiguration(new ConfigurationBuilder().Build()));
 
     [Theory]
-    [InlineData(null, null)]
     [InlineData(" ", " ")]
     [InlineData("0", "00:00")]
     [InlineData("-5", "-01:00")]

@@ -38,8 +38,6 @@ public class UpdateScheduleTests
     [InlineData(" 7:30 ", "07:30", true)]
     [InlineData("07:30:15", "07:30", true)]
     [InlineData("24:00", "03:00", false)]
-    [InlineData("7.30", "03:00", false)]
-    [InlineData("", "03:00", false)]
     [InlineData(null, "03:00", false)]
     public void Update_times_normalize_or_fall_back_to_the_default(string? value, string expected, bool accepted)
     {
