@@ -49,9 +49,7 @@ public sealed class SyncService : ISyncService
             }
 
             var groups = new List<AdGroup>();
-            foreach (var adGroupId in scene.Intervals.Select(i => i.AdGroupId)
-                         .Where(id => !string.IsNullOrWhiteSpace(id))
-                         .Distinct(StringComparer.OrdinalIgnoreCase))
+            foreach (var adGroupId in AdGroupIds(scene))
             {
                 var group = await _api.GetAdGroupAsync(adGroupId);
                 if (group == null)
@@ -113,6 +111,12 @@ public sealed class SyncService : ISyncService
             ? assetsSetting
             : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assetsSetting);
     }
+
+    /// <summary>The ad groups a scene's intervals name, each once.</summary>
+    internal static IEnumerable<string> AdGroupIds(SceneConfig scene) =>
+        scene.Intervals.Select(i => i.AdGroupId)
+            .Where(id => !string.IsNullOrWhiteSpace(id))
+            .Distinct(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Writes through a temporary name and a rename, so no reader sees half a file.</summary>
     internal static void WriteTextAtomic(string path, string text)
