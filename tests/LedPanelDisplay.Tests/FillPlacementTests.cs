@@ -49,6 +49,21 @@ public class FillPlacementTests
     }
 
     [Fact]
+    public void AdsFirst_defers_an_ad_only_once_however_often_the_bag_is_refilled()
+    {
+        var placement = OutputServices.Placement("AdsFirst");
+        var candidates = Candidates(("big", 3), ("small", 1));
+        for (var i = 0; i < 12; i++)
+            PickAlone(placement, candidates, 1);
+
+        // One deferred copy of "big" goes first; the rotation then reaches "small" again.
+        var picks = Enumerable.Range(0, 4).Select(_ => PickAlone(placement, candidates, 3)).ToList();
+
+        Assert.Equal("big", picks[0]);
+        Assert.Contains("small", picks);
+    }
+
+    [Fact]
     public void PanelFirst_picks_among_the_largest_ads_that_fit()
     {
         var candidates = Candidates(("p5", 5), ("p4", 4), ("p3", 3), ("p1", 1));

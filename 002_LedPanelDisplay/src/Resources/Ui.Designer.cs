@@ -42,7 +42,10 @@ namespace LedPanelDisplay.Resources {
                 if (this.lookup.Value.ContainsKey(name)) {
                     string resourceFormat = this.lookup.Value[name];
                     if (args != null && args.Length > 0) {
-                        return string.Format(resourceFormat, args);
+                        // Placeholders are named ("{when}"), so args fill them in order of appearance.
+                        var next = 0;
+                        return System.Text.RegularExpressions.Regex.Replace(resourceFormat, @"\{[A-Za-z]\w*\}",
+                            m => next < args.Length ? System.Convert.ToString(args[next++]) ?? "" : m.Value);
                     }
                     else {
                         return resourceFormat;

@@ -153,8 +153,10 @@ public sealed class AdsFirstFillAdPlacementStrategy : IFillAdPlacementStrategy
             }
 
             // A non-fitting id moves to Deferred, where it gets first chance on later picks once
-            // more panels are free.
-            state.Deferred.Enqueue(id);
+            // more panels are free; an id a refill brought back while still deferred is queued
+            // there only once.
+            if (!state.Deferred.Contains(id))
+                state.Deferred.Enqueue(id);
         }
 
         return false;
