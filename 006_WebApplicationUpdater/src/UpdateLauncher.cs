@@ -40,14 +40,22 @@ public static class UpdateLauncher
 
         var arguments = BuildArguments(launchData);
 
-        return Process.Start(new ProcessStartInfo
+        try
         {
-            FileName        = updaterExePath,
-            Arguments       = arguments,
-            UseShellExecute = false,
-            CreateNoWindow  = true,
-            WorkingDirectory = workingDir
-        }) is not null;
+            using var process = Process.Start(new ProcessStartInfo
+            {
+                FileName        = updaterExePath,
+                Arguments       = arguments,
+                UseShellExecute = false,
+                CreateNoWindow  = true,
+                WorkingDirectory = workingDir
+            });
+            return process is not null;
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            return false;
+        }
     }
 
     public static bool TryRelaunchIfRunningFromExtractTarget(string[] args)
@@ -69,14 +77,15 @@ public static class UpdateLauncher
             return false;
         }
 
-        return Process.Start(new ProcessStartInfo
+        using var process = Process.Start(new ProcessStartInfo
         {
             FileName        = updaterExePath,
             Arguments       = UpdateCommandLine.JoinArguments(args ?? []),
             UseShellExecute = false,
             CreateNoWindow  = true,
             WorkingDirectory = Environment.CurrentDirectory
-        }) is not null;
+        });
+        return process is not null;
     }
 
     internal static bool TryCopyUpdaterToTemp(string sourceDirectory,

@@ -67,19 +67,25 @@ internal sealed class WebApplicationUpdateService
 
 		Directory.CreateDirectory(extractedPath);
 
-		progress?.Report(new UpdateProgress { Step = UpdateStep.Downloading, BytesReceived = 0 });
-		await DownloadZipAsync(options, zipPath, progress, cancellationToken).ConfigureAwait(false);
+		string applicationPath;
+		try
+		{
+			progress?.Report(new UpdateProgress { Step = UpdateStep.Downloading, BytesReceived = 0 });
+			await DownloadZipAsync(options, zipPath, progress, cancellationToken).ConfigureAwait(false);
 
-		progress?.Report(new UpdateProgress { Step = UpdateStep.Extracting });
-		ExtractZip(zipPath, extractedPath);
-		CopyDirectoryRecursive(extractedPath, extractToFullPath);
+			progress?.Report(new UpdateProgress { Step = UpdateStep.Extracting });
+			ExtractZip(zipPath, extractedPath);
+			CopyDirectoryRecursive(extractedPath, extractToFullPath);
 
-		var applicationPath = ResolveApplicationPath(extractToFullPath, options.Application);
+			applicationPath = ResolveApplicationPath(extractToFullPath, options.Application);
 
-		progress?.Report(new UpdateProgress { Step = UpdateStep.Launching });
-		StartApplication(applicationPath);
-
-		Cleanup(zipPath, extractedPath);
+			progress?.Report(new UpdateProgress { Step = UpdateStep.Launching });
+			StartApplication(applicationPath);
+		}
+		finally
+		{
+			Cleanup(zipPath, extractedPath);
+		}
 
 		return new UpdateResult
 		{
@@ -290,6 +296,6 @@ internal sealed class WebApplicationUpdateService
 			FileName = applicationPath,
 			WorkingDirectory = workingDirectory,
 			UseShellExecute = true
-		});
+		})?.Dispose();
 	}
 }
