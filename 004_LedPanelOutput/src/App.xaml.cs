@@ -414,9 +414,10 @@ public partial class App : System.Windows.Application
                 await Task.Delay(150);
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Connection failed or lost.
+            // Connection failed or lost; the progress channel stays closed for this process.
+            BootstrapLog($"Progress pipe ended: {ex}");
         }
     }
 
@@ -480,9 +481,10 @@ public partial class App : System.Windows.Application
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Connection failed or lost.
+            // Connection failed or lost, or a command failed; later commands are not read.
+            BootstrapLog($"Command pipe ended: {ex}");
         }
     }
 
