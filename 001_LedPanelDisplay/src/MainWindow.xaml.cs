@@ -56,8 +56,8 @@ public partial class MainWindow : Window
     private DateTime? _pendingOutputProcessStartedAt;
     private bool _restartRequestedByThreshold;
     /// <summary>
-    /// Set by StopAndWaitForOutputProcesses and never cleared; once set, StartOutputProcess and the
-    /// watchdog do nothing.
+    /// Set by StopAndWaitForOutputProcesses and cleared only when an update that stopped the
+    /// outputs does not go ahead; while set, StartOutputProcess and the watchdog do nothing.
     /// </summary>
     private bool _suppressOutputRestart;
     private OutputProgressMessage? _lastProgressMessage;
@@ -814,13 +814,17 @@ public partial class MainWindow : Window
                 };
                 // If a threshold restart was requested at the same time, its memory/handles reason
                 // is kept; otherwise the reason is "timer". The timer is stopped while scheduling
-                // and then restarted, so the next due time counts from this tick.
+                // and then restarted, so the next due time counts from this tick. A replacement
+                // already pending counts as this restart, as on the threshold path.
                 _outputRestartTimer.Tick += (_, _) =>
                 {
                     _outputRestartTimer?.Stop();
-                    if (!_restartRequestedByThreshold)
-                        _lastRestartReason = "timer";
-                    ScheduleSynchronizedRestart();
+                    if (_pendingOutputProcess == null)
+                    {
+                        if (!_restartRequestedByThreshold)
+                            _lastRestartReason = "timer";
+                        ScheduleSynchronizedRestart();
+                    }
                     _restartRequestedByThreshold = false;
                     if (_outputRestartInterval != null)
                         _nextTimedRestartDueUtc = DateTime.UtcNow + _outputRestartInterval.Value;
@@ -1421,10 +1425,10 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// A second call while a sync runs returns immediately. On success the output is killed and
-    /// restarted so new assets are used; on failure or exception the current output is kept, or
-    /// started if absent. Returns early, without the hide-progress timer, when an update was
-    /// launched, since the app is then exiting.
+    /// A second call while a sync runs returns immediately. On success the output, and any pending
+    /// replacement, is killed and the output restarted so new assets are used; on failure or
+    /// exception the current output is kept, or started if absent. Returns early, without the
+    /// hide-progress timer, when an update was launched, since the app is then exiting.
     /// </summary>
     private async Task PerformSyncAsync()
     {
@@ -1457,6 +1461,13 @@ public partial class MainWindow : Window
             // This avoids depending on file timestamp comparisons.
             if (result.Success && _outputProcess != null)
             {
+                // A pending replacement goes too, with its switch, so the cold start below is the
+                // only output left.
+                _synchronizedKillTimer?.Stop();
+                _synchronizedKillTimer = null;
+                KillProcessTreeAndWait(_pendingOutputProcess, TimeSpan.FromSeconds(8));
+                _pendingOutputProcess = null;
+                _pendingOutputProcessStartedAt = null;
                 if (!_outputProcess.HasExited)
                 {
                     // Waits up to 8 s for the tree to exit. KillProcessTreeAndWait disposes the
@@ -1672,6 +1683,7 @@ public partial class MainWindow : Window
 
     private async Task<bool> TryRunUpdateIfAvailableAsync(bool promptUser = true)
     {
+        var outputsStopped = false;
         try
         {
             var api = _serviceProvider.GetService<IApiService>();
@@ -1743,8 +1755,10 @@ public partial class MainWindow : Window
             }
 
             // The output must be gone before the updater replaces files in the install folder.
-            // This also sets _suppressOutputRestart, so no output is started again in this run.
+            // This also sets _suppressOutputRestart, so no output is started again unless the
+            // update does not go ahead.
             StopAndWaitForOutputProcesses();
+            outputsStopped = true;
 
             var baseUrl = _configuration["ApiSettings:BaseUrl"] ?? string.Empty;
             var apiKey = _configuration["ApiSettings:ApiKey"] ?? string.Empty;
@@ -1765,6 +1779,7 @@ public partial class MainWindow : Window
             if (!started)
             {
                 _logger.LogWarning("Client update {Latest} is available but the updater did not start", latestVersion);
+                ResumeOutputAfterFailedUpdate();
                 return false;
             }
 
@@ -1789,7 +1804,24 @@ public partial class MainWindow : Window
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Update check failed");
+            if (outputsStopped)
+                ResumeOutputAfterFailedUpdate();
             return false;
+        }
+    }
+
+    /// <summary>
+    /// Undoes StopAndWaitForOutputProcesses when the updater did not take over: the output and its
+    /// restart timer run again.
+    /// </summary>
+    private void ResumeOutputAfterFailedUpdate()
+    {
+        _suppressOutputRestart = false;
+        OpenDisplayWindow();
+        if (_outputRestartTimer != null && _outputRestartInterval != null)
+        {
+            _outputRestartTimer.Start();
+            _nextTimedRestartDueUtc = DateTime.UtcNow + _outputRestartInterval.Value;
         }
     }
 
@@ -1891,7 +1923,8 @@ public partial class MainWindow : Window
     /// <summary>
     /// Stops every output this window tracks, plus any LedPanelOutput.exe running from this
     /// install's LedPanelOutput folder, waiting up to 8 s for each. Timers stop first so no restart
-    /// or swap fires during the stop. _suppressOutputRestart stays set afterwards.
+    /// or swap fires during the stop. _suppressOutputRestart stays set afterwards, until
+    /// ResumeOutputAfterFailedUpdate clears it.
     /// </summary>
     private void StopAndWaitForOutputProcesses()
     {
