@@ -131,13 +131,13 @@ public partial class MainWindow : Window
     /// </summary>
     private void UpdateLanguageToggleAppearance()
     {
-        var isIceland = ClientUiCulture.IsCurrentIcelandic();
-        LanguageIsRun.FontWeight = isIceland ? FontWeights.SemiBold : FontWeights.Normal;
-        LanguageEnRun.FontWeight = isIceland ? FontWeights.Normal : FontWeights.SemiBold;
-        LanguageIsLink.Foreground = isIceland
+        var isIcelandic = ClientUiCulture.IsCurrentIcelandic();
+        LanguageIsRun.FontWeight = isIcelandic ? FontWeights.SemiBold : FontWeights.Normal;
+        LanguageEnRun.FontWeight = isIcelandic ? FontWeights.Normal : FontWeights.SemiBold;
+        LanguageIsLink.Foreground = isIcelandic
             ? new SolidColorBrush(Color.FromRgb(0x21, 0x21, 0x21))
             : new SolidColorBrush(Color.FromRgb(0x21, 0x96, 0xF3));
-        LanguageEnLink.Foreground = isIceland
+        LanguageEnLink.Foreground = isIcelandic
             ? new SolidColorBrush(Color.FromRgb(0x21, 0x96, 0xF3))
             : new SolidColorBrush(Color.FromRgb(0x21, 0x21, 0x21));
     }
@@ -208,30 +208,30 @@ public partial class MainWindow : Window
         }
 
         var parts = reason.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
-        var out1 = new List<string>();
+        var texts = new List<string>();
         foreach (var p in parts)
         {
             if (p.Equals("timer", StringComparison.OrdinalIgnoreCase))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonTimer);
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonTimer);
             else if (p.Equals("start", StringComparison.OrdinalIgnoreCase))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonStart);
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonStart);
             else if (p.StartsWith("handles:", StringComparison.Ordinal) &&
                      TryParseTwoIntsAfterPrefix(p, "handles:".Length, out var hc, out var hl))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonHandleCount(hc, hl));
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonHandleCount(hc, hl));
             else if (p.StartsWith("memory:", StringComparison.Ordinal) &&
                      TryParseTwoLongsAfterPrefix(p, "memory:".Length, out var mm, out var ml))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonMemory(mm, ml));
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonMemory(mm, ml));
             else if (p.Equals("handles", StringComparison.OrdinalIgnoreCase))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonHandleThreshold);
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonHandleThreshold);
             else if (p.Equals("memory", StringComparison.OrdinalIgnoreCase))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonMemoryThreshold);
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonMemoryThreshold);
             else if (p.Equals("recovery", StringComparison.OrdinalIgnoreCase))
-                out1.Add(LedPanelDisplay.Resources.Ui.RestartReasonRecovery);
+                texts.Add(LedPanelDisplay.Resources.Ui.RestartReasonRecovery);
             else
-                out1.Add(p);
+                texts.Add(p);
         }
 
-        var text = string.Join("; ", out1);
+        var text = string.Join("; ", texts);
         if (recovery)
             text += LedPanelDisplay.Resources.Ui.RestartReasonRecoverySuffix;
         return text;
@@ -433,10 +433,10 @@ public partial class MainWindow : Window
 
     private readonly Lock _progressLock = new();
     /// <summary>Progress pipe: output → parent, 2 slots. Separate servers avoid "All pipe instances are busy".</summary>
-    private readonly CancellationTokenSource?[] _progressPipeCtsBySlot = new CancellationTokenSource?[2];
+    private readonly CancellationTokenSource?[] _progressPipeCtsBySlot = new CancellationTokenSource?[PipeSlotCount];
     /// <summary>Command pipe: parent → output, 2 slots.</summary>
-    private readonly CancellationTokenSource?[] _commandPipeCtsBySlot = new CancellationTokenSource?[2];
-    private readonly StreamWriter?[] _commandPipeWriterBySlot = new StreamWriter?[2];
+    private readonly CancellationTokenSource?[] _commandPipeCtsBySlot = new CancellationTokenSource?[PipeSlotCount];
+    private readonly StreamWriter?[] _commandPipeWriterBySlot = new StreamWriter?[PipeSlotCount];
     private readonly Lock _commandPipeLock = new();
     private readonly List<string> _pendingCommandLines = [];
     /// <summary>Delay before each pipe server creates its named pipe.</summary>
@@ -1415,8 +1415,7 @@ public partial class MainWindow : Window
 
     private void UpdateIntervalPercentDisplay()
     {
-        var p = _intervalMultiplier;
-        IntervalPercentBox.Text = (p * 100).ToString("F0", System.Globalization.CultureInfo.InvariantCulture) + "%";
+        IntervalPercentBox.Text = (_intervalMultiplier * 100).ToString("F0", System.Globalization.CultureInfo.InvariantCulture) + "%";
     }
 
     private async void SyncButton_Click(object sender, RoutedEventArgs e)
@@ -1839,18 +1838,17 @@ public partial class MainWindow : Window
     {
         Dispatcher.Invoke(() =>
         {
-            var vm = _viewModel;
-            vm.IsProgressVisible = true;
-            vm.ProgressText = e.Message;
+            _viewModel.IsProgressVisible = true;
+            _viewModel.ProgressText = e.Message;
 
             if (e.Total > 0)
             {
-                vm.IsProgressIndeterminate = false;
-                vm.ProgressValue = ((double)e.Current / e.Total) * 100;
+                _viewModel.IsProgressIndeterminate = false;
+                _viewModel.ProgressValue = ((double)e.Current / e.Total) * 100;
             }
             else
             {
-                vm.IsProgressIndeterminate = true;
+                _viewModel.IsProgressIndeterminate = true;
             }
         });
     }

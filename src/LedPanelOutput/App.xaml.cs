@@ -319,11 +319,10 @@ public partial class App : System.Windows.Application
             if (!shouldShowImmediately)
             {
                 // Pipe connection deferred until after make-active-at so server never gets "All pipe instances are busy" when client is early.
-                var makeActiveAtUtc2 = makeActiveAtUtc.ToUniversalTime();
                 // Pipe clients connect 1.5 seconds after the activation time. A client that
                 // connects early could take the server's only pipe instance and make later
                 // connections fail with "All pipe instances are busy".
-                var connectAt = makeActiveAtUtc2.AddSeconds(1.5);
+                var connectAt = makeActiveAtUtc.AddSeconds(1.5);
                 var delayMs = (connectAt - DateTime.UtcNow).TotalMilliseconds;
                 // The wait is clamped to 100 ms through 120000 ms. A past activation time still
                 // connects almost at once, and a time far in the future connects after at most two

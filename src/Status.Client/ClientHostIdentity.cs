@@ -42,7 +42,7 @@ public static class ClientHostIdentity
                 .Where(n => n.OperationalStatus == OperationalStatus.Up)
                 .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
-                .OrderByDescending(n => (long)n.Speed)
+                .OrderByDescending(n => n.Speed)
                 .ThenBy(n => n.Id, StringComparer.OrdinalIgnoreCase)
                 .ToArray();
 

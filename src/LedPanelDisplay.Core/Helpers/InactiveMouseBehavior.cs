@@ -117,7 +117,7 @@ public static class InactiveMouseBehavior
             _lastActivityUtc = DateTime.UtcNow;
             if (_actionApplied && _mode == InactiveMouseAction.Hide)
             {
-                UnhideHideMode();
+                UnhideCursor();
             }
 
             _actionApplied = false;
@@ -163,7 +163,7 @@ public static class InactiveMouseBehavior
             }
         }
 
-        private void UnhideHideMode()
+        private void UnhideCursor()
         {
             for (var i = 0; i < MaxShowCursorAdjustIterations; i++)
             {
@@ -240,7 +240,7 @@ public static class InactiveMouseBehavior
 
             if (_mode == InactiveMouseAction.Hide && _actionApplied)
             {
-                UnhideHideMode();
+                UnhideCursor();
             }
 
             try
