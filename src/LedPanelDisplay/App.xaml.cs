@@ -11,7 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using CommandLine;
 using System.Collections.Generic;
-using LedPanelDisplay;
 
 namespace LedPanelDisplay;
 

@@ -1,4 +1,3 @@
-using LedPanelDisplay.Services.FillPlacement;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
